@@ -1,7 +1,7 @@
 using System;
-using valrelio.core.persist;
+using LanleTo.Core.Persistence;
 
-namespace valrelio.core
+namespace LanleTo.Core
 {
     public static class Util
     {

@@ -28,6 +28,8 @@ namespace LanleTo
                 // Set before the main form is created, since the form's resource lookups depend on
                 // it.
                 ResourceManager.Instance.CallingAssembly = exec;
+                // The splash creates or updates the database and picks the language first.
+                new Gui.SplashForm().ShowDialog();
                 Application.Run(new Gui.MainForm());
             }
             catch (Exception ex)

@@ -46,6 +46,20 @@ namespace LanleTo.Gui
 			}
 		}
 
+		/// <summary>
+		/// The constructor makes the handle before the control has a parent, and Mono leaves such
+		/// a window outside its parent: it is made again inside it, and drawing moves to it.
+		/// </summary>
+		protected override void OnCreateControl()
+		{
+			base.OnCreateControl();
+			if(!RecreatingHandle)
+			{
+				RecreateHandle();
+				graphics = CreateGraphics();
+			}
+		}
+
 		private void DrawFrame(int iFrame) 
 		{
 			try

@@ -7,6 +7,7 @@ using System.Threading;
 using LanleTo.Core.Data;
 using LanleTo.Core.Persistence;
 using LanleTo.Core.Localization;
+using Message = LanleTo.Core.Data.Message;
 
 namespace LanleTo.Gui
 {

@@ -11,7 +11,7 @@ using LanleTo.Core.Data;
 using LanleTo.Core.Persistence;
 using CoreService = LanleTo.Core.ServiceLogic;
 using LanleTo.Core.Localization;
-using LanleTo.Gui.Icons;
+using Message = LanleTo.Core.Data.Message;
 
 namespace LanleTo.Gui
 {

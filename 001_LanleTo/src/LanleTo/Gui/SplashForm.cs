@@ -4,7 +4,6 @@ using System.Threading;
 using System.Windows.Forms;
 using LanleTo.Core;
 using LanleTo.Core.Data;
-using LanleTo.Core.Exceptions;
 using LanleTo.Core.Localization;
 using LanleTo.Core.Persistence;
 

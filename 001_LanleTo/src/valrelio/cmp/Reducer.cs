@@ -1,4 +1,5 @@
 using valrelio.cmp;
+using LanleTo.Core.Localization.Reducer;
 
 namespace valrelio.cmp
 {

@@ -6,6 +6,7 @@ using System.Data.SqlServerCe;
 using System.Data.SqlTypes;
 using System.Windows.Forms;
 using System.Data;
+using Message = LanleTo.Core.Data.Message;
 
 namespace LanleTo.Core.Persistence
 {

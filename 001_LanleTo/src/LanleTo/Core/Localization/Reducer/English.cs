@@ -6,7 +6,7 @@ namespace LanleTo.Core.Localization.Reducer
     /// <summary>
     /// English shortening for SMS. Conversion is a pass-through.
     /// </summary>
-    public class English : Reducer.IRedCmd, Reducer.IConvCmd
+    public class English : IRedCmd, IConvCmd
     {
 
         #region Public methods.
@@ -14,15 +14,15 @@ namespace LanleTo.Core.Localization.Reducer
         /// <summary>
         /// Levels are cumulative and run in order: level3 applies level1, level2 and level3.
         /// </summary>
-        public string Reduce(Reducer.ReduceLevel level, string text)
+        public string Reduce(ReduceLevel level, string text)
         {
-            if (level >= Reducer.ReduceLevel.level1)
+            if (level >= ReduceLevel.L1)
                 text = this.level1(text);
-            if (level >= Reducer.ReduceLevel.level2)
+            if (level >= ReduceLevel.L2)
                 text = this.level2(text);
-            if (level >= Reducer.ReduceLevel.level3)
+            if (level >= ReduceLevel.L3)
                 text = this.level3(text);
-            if (level >= Reducer.ReduceLevel.level4)
+            if (level >= ReduceLevel.L4)
                 text = this.level4(text);
             return text;
         }

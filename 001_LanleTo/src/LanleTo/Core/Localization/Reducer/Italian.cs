@@ -15,13 +15,13 @@ namespace LanleTo.Core.Localization.Reducer
 		/// </summary>
 		public string Reduce(ReduceLevel level,string text)
 		{
-			if(level>=ReduceLevel.Zero)
+			if(level>=ReduceLevel.L1)
 				text=level1(text);
-			if(level>=ReduceLevel.Low)
+			if(level>=ReduceLevel.L2)
 				text=level2(text);
-			if(level>=ReduceLevel.Medium)
+			if(level>=ReduceLevel.L3)
 				text=level3(text);
-			if(level>=ReduceLevel.High)
+			if(level>=ReduceLevel.L4)
 				text=level4(text);
 			return text;
 		}

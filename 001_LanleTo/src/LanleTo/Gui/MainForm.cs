@@ -1,9 +1,9 @@
-using valrelio.core.persist;
+using LanleTo.Core.Persistence;
 using System.Threading;
-using valrelio.core;
+using LanleTo.Core.Data;
 using System;
 using System.Windows.Forms;
-namespace valrelio.gui
+namespace LanleTo.Gui
 {
     public class MainForm : Form
     {
@@ -12,7 +12,7 @@ namespace valrelio.gui
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        private valrelio.gui.Header header1;
+        private Header header1;
         private System.Windows.Forms.ListView srvLst;
         private System.Windows.Forms.StatusBar stsBar;
         private System.Windows.Forms.ImageList imgLst;
@@ -53,7 +53,7 @@ namespace valrelio.gui
             this.clMex = new System.Windows.Forms.ColumnHeader();
             this.imgLst = new System.Windows.Forms.ImageList();
             this.stsBar = new System.Windows.Forms.StatusBar();
-            this.header1 = new valrelio.gui.Header();
+            this.header1 = new Header();
             this.inputPanel = new Microsoft.WindowsCE.Forms.InputPanel(this.components);
             this.screen = new System.Windows.Forms.Panel();
             mainMenu1 = new System.Windows.Forms.MainMenu();
@@ -205,12 +205,12 @@ namespace valrelio.gui
 
                     switch (service.MMMode)
                     {
-                        case Service.MaxMessagesMode.DAY:                        
+                        case Service.MaxMessagesMode.DAILY:                        
                             if (lastSent.Date == DateTime.Today)
                                 avMex -= service.Stat.Sent;
                             break;
                         
-                        case Service.MaxMessagesMode.MONTH:                        
+                        case Service.MaxMessagesMode.MONTHLY:                        
                             if ((lastSent.Month == DateTime.Today.Month) && (lastSent.Year == DateTime.Today.Year)) 
                                 avMex -= service.Stat.Sent;
                             break;
