@@ -458,7 +458,7 @@ namespace LanleTo.Gui
                 {
 
                     FireStatusTextChanged(Utility.Tr("FromRepositoryForm_sts1", "Loading Catalog ..."));
-                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://www.catalog.example/srvscatalog.xml");
+                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Constants.REPOSITORY_URL);
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     XmlReader reader = XmlReader.Create(response.GetResponseStream());
                     XmlDocument doc = new XmlDocument();

@@ -21,6 +21,8 @@ namespace LanleTo.Gui
         private Microsoft.WindowsCE.Forms.InputPanel inputPanel;
         private System.Windows.Forms.Panel screen;
         private System.Windows.Forms.MenuItem mnuSetup;
+        private System.Windows.Forms.ContextMenu ctxMenu;
+        private System.Windows.Forms.MenuItem mnuSaved;
 
         private ListViewItem _lvi;
         /// <summary>
@@ -48,6 +50,8 @@ namespace LanleTo.Gui
             System.Windows.Forms.MenuItem mnuService;
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
             this.mnuSetup = new System.Windows.Forms.MenuItem();
+            this.ctxMenu = new System.Windows.Forms.ContextMenu();
+            this.mnuSaved = new System.Windows.Forms.MenuItem();
             this.srvLst = new System.Windows.Forms.ListView();
             this.clSrv = new System.Windows.Forms.ColumnHeader();
             this.clMex = new System.Windows.Forms.ColumnHeader();
@@ -75,6 +79,15 @@ namespace LanleTo.Gui
             // 
             this.mnuSetup.Text = "Impostazioni";
             this.mnuSetup.Click += new System.EventHandler(this.mnuSetup_Click);
+            // 
+            // ctxMenu
+            // 
+            this.ctxMenu.MenuItems.Add(this.mnuSaved);
+            // 
+            // mnuSaved
+            // 
+            this.mnuSaved.Text = "Messaggi salvati";
+            this.mnuSaved.Click += new System.EventHandler(this.mnuSaved_Click);
             // 
             // srvLst
             // 
@@ -173,7 +186,17 @@ namespace LanleTo.Gui
 
         private void srvLst_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // As in ServicesForm, the context menu is there only while a service is selected.
+            if (srvLst.SelectedIndices.Count == 0)
+                srvLst.ContextMenu = null;
+            else
+                srvLst.ContextMenu = ctxMenu;
+        }
 
+        private void mnuSaved_Click(object sender, EventArgs e)
+        {
+            if (new MessagesSavedForm((Service)this.srvLst.Items[srvLst.SelectedIndices[0]].Tag).ShowDialog() == DialogResult.OK)
+                this.MainForm_Load(null, null);
         }
 
         private void MainForm_Load(object sender, EventArgs e)

@@ -141,16 +141,13 @@ namespace LanleTo.Gui {
                 FireStatusTextChanged(Utility.Tr("ServiceLogic_sts9", "Fetching Language ..."));
 
                 String lang = DBConfig.get("lang");
-                // With no stored language, the device UI culture decides. Its name is then stored,
-                // so later starts take the else branch.
+                // With no stored language, the device UI culture decides: its own language, else
+                // its parent's, else English. Its name is then stored, so later starts take the
+                // else branch.
                 if (lang == null) {
                     CultureInfo ci = CultureInfo.CurrentUICulture;
-                    Language l = Languages.GetLanguage(ci);
-                    if (l != null)
-                        ServiceLogic.SetLanguage(l);
-                    else
-                        ResourceManager.Instance.Culture = ci;
-                    // Stores whatever culture ResourceManager holds after either branch above.
+                    Language l = Languages.GetLanguage(ci) ?? Languages.GetLanguage(ci.Parent) ?? Languages.GetLanguage("en");
+                    ServiceLogic.SetLanguage(l);
                     DBConfig.set("lang", ResourceManager.Instance.Culture.Name);
                 }
                 else {

@@ -23,11 +23,10 @@ namespace LanleTo.Core.Persistence
             {
                 SqlCeCommand command = DB.Instance.NewCommand();
                 // Recipient rows go first, so none is left pointing at a deleted message.
-                command.CommandText = "DELETE FROM RecipientsForMessagesSent WHERE idMessage = @id";
+                command.CommandText = "DELETE FROM RecipientsForMessagesSent WHERE idMessageSent = @id";
                 command.Parameters.Add("@id", IDMessage);
                 command.ExecuteNonQuery();
                 command.CommandText = "DELETE FROM MessagesSent WHERE idMessage = @id";
-                command.Parameters.Add("@id", IDMessage);
                 command.ExecuteNonQuery();
                 command.Dispose();
             }
