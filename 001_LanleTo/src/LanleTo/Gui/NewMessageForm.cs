@@ -122,7 +122,7 @@ namespace LanleTo.Gui
 			this.recLst.Name = "recLst";
 			this.recLst.Size = new System.Drawing.Size(219, 127);
 			this.recLst.TabIndex = 2;
-			this.recLst.View = System.Windows.Forms.View.Details;
+			this.recLst.View = System.Windows.Forms.View.List;
 			// 
 			// recMnu
 			// 

@@ -475,7 +475,7 @@ namespace LanleTo.Gui
 				t.Replace("=", "%3D");
 				t.Replace("'", "%27");
 				t.Replace(";", "%3B");
-				t.Replace("È", "%C9");
+				t.Replace("È", "%C8");
 				t.Replace("É", "%C9");
 				t.Replace("à", "%E0");
 				t.Replace("á", "%E1");
@@ -484,7 +484,7 @@ namespace LanleTo.Gui
 				t.Replace("ì", "%EC");
 				t.Replace("í", "%ED");
 				t.Replace("ò", "%F2");
-				t.Replace("ó", "%F2");
+				t.Replace("ó", "%F3");
 				t.Replace("ù", "%F9");
 				t.Replace("#", "%23");
 				t.Replace("£", "%A3");
