@@ -219,7 +219,7 @@ namespace LanleTo.Core
                     string error = "The Service response is incorrect";
                     try { error = ResourceManager.Instance.GetString("ServiceLogic_badsrvres"); }
                     catch { }
-                    throw new Exception(error);
+                    throw new XmlException(error);
                 }
 
                 /* do the same for GSM7 support */
@@ -236,7 +236,7 @@ namespace LanleTo.Core
                     string error = "The Service response is incorrect. Maybe the service is incompatible";
                     try { error = ResourceManager.Instance.GetString("ServiceLogic_badsrvres"); }
                     catch { }
-                    throw new Exception(error);
+                    throw new XmlException(error);
                 }
 
             }
@@ -272,6 +272,8 @@ namespace LanleTo.Core
 
         public static void DeleteService(Service s)
         {
+            // DBService deletes the recipients of s.Messages, which the lists do not fill.
+            s.Messages = DBMessage.GetMessages(s.Id.Value);
             DBService.DeleteService(s);
         }
 
