@@ -6,7 +6,8 @@ cd "$(dirname "$0")"
 if ! command -v mono >/dev/null || ! command -v Xvfb >/dev/null || [ ! -f /usr/lib/mono/4.5/Mono.Data.Sqlite.dll ] \
    || ! locale -a | grep -qi '^it_IT.utf8$'; then
   apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libmono-system-windows-forms4.0-cil libmono-sqlite4.0-cil xvfb locales
+  DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libmono-system-windows-forms4.0-cil libmono-sqlite4.0-cil xvfb locales \
+    matchbox-window-manager
   sed -i 's/^# *\(en_US.UTF-8\|it_IT.UTF-8\)/\1/' /etc/locale.gen
   locale-gen
 fi
