@@ -116,7 +116,9 @@ namespace LanleTo.Gui
 
         private void lstSrvs_ItemActivate(object sender, EventArgs e)
         {
-            mnuChoose_Click(sender, e);
+            // "No service found" has no candidate, and Choose is disabled on it.
+            if (mnuChoose.Enabled)
+                mnuChoose_Click(sender, e);
         }
         
         private void FromRepositoryForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)

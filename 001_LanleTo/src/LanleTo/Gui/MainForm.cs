@@ -267,6 +267,8 @@ namespace LanleTo.Gui
 
         private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {            
+            // Mono's Application.Exit raises Closing on this form again: unhooked first.
+            this.Closing -= new System.ComponentModel.CancelEventHandler(this.MainForm_Closing);
             Application.Exit();
         }
 
