@@ -230,7 +230,11 @@ namespace LanleTo.Tests
             Assert.Equal("it-IT", DBConfig.get("lang"));
             Assert.Equal(new[] { 1, 0 }, new[] { ServiceLogic.GetSavingMessagesEnabled(), ServiceLogic.GetSavingPolicy() });
             Assert.True(ServiceLogic.GetSavingLastMessageEnabled());
-            Assert.Equal("Salva", ((MenuItem)TestEnv.Get(new ConfigForm(), "mnuSave")).Text);
+            ConfigForm reopened = new ConfigForm();
+            TestEnv.Call(reopened, "ConfigForm_Load", null, EventArgs.Empty);
+            Assert.Equal("Salva", ((MenuItem)TestEnv.Get(reopened, "mnuSave")).Text);
+            Assert.Equal("+39", ((TextBox)TestEnv.Get(reopened, "txtPrefix")).Text);
+            Assert.Equal("Chiedi", ((ComboBox)TestEnv.Get(reopened, "cmbSaving")).Text);
             Assert.Equal("a'", Converter.Instance.Convert("à"));
             Assert.Equal("CiaoATutti", Reducer.Instance.Reduce(3, "ciao a tutti"));
         }
