@@ -36,7 +36,7 @@ namespace System.Data.SqlServerCe
         public void Dispose() { }
     }
 
-    public class SqlCeConnection : IDisposable
+    public class SqlCeConnection
     {
         internal SqliteConnection conn;
         private string file;
@@ -62,8 +62,6 @@ namespace System.Data.SqlServerCe
         }
 
         public void Close() { conn.Close(); }
-
-        public void Dispose() { conn.Dispose(); }
 
         public SqlCeCommand CreateCommand() { return new SqlCeCommand(this); }
     }
