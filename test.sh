@@ -12,9 +12,10 @@ if ! command -v mono >/dev/null || ! command -v Xvfb >/dev/null || [ ! -f /usr/l
   locale-gen
 fi
 if [ -z "${DISPLAY:-}" ]; then
-  Xvfb :98 -screen 0 800x600x24 >/dev/null 2>&1 &
+  n=98; while [ -e /tmp/.X$n-lock ]; do n=$((n + 1)); done
+  Xvfb :$n -screen 0 800x600x24 >/dev/null 2>&1 &
   trap "kill $!" EXIT
-  export DISPLAY=:98
-  sleep 1
+  export DISPLAY=:$n
+  for i in $(seq 100); do [ -S /tmp/.X11-unix/X$n ] && break; sleep 0.1; done
 fi
 MONO_IOMAP=all LANG=en_US.UTF-8 dotnet test tests/LanleTo.Tests
