@@ -180,7 +180,7 @@ namespace LanleTo.Stubs
             }
             if (Weight(service, Value(form, "text")) > int.Parse(Setting(service, "mc")))
                 return Response(1, "The text is longer than " + Setting(service, "mc") + " characters", -1, false);
-            if (Left(service, Account(service, form)) <= 0)
+            if (Left(service, Account(form)) <= 0)
                 return Response(1, "No messages left", 0, Setting(service, "mmm").Length > 0);
             return null;
         }
@@ -207,7 +207,7 @@ namespace LanleTo.Stubs
             return count;
         }
 
-        static string Account(XmlElement service, Dictionary<string, string> form)
+        static string Account(Dictionary<string, string> form)
         {
             return Value(form, "user").Length > 0 ? Value(form, "user") : Value(form, "nick");
         }
@@ -231,7 +231,7 @@ namespace LanleTo.Stubs
 
         string Deliver(XmlElement service, Dictionary<string, string> form)
         {
-            string account = Account(service, form);
+            string account = Account(form);
             string text = Value(form, "text").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", " ");
             File.AppendAllText(outbox, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "\t" + service.GetAttribute("id")
                 + "\t" + account + "\t" + Value(form, "rcpt") + "\t" + text + Environment.NewLine, new UTF8Encoding(false));

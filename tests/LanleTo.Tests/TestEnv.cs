@@ -91,12 +91,12 @@ namespace LanleTo.Tests
             ServiceLogic.SetLanguage(Languages.GetLanguage("en"));
         }
 
-        public static object Scalar(string sql, params object[] idAndValues)
+        public static object Scalar(string sql, object id = null)
         {
             var c = DB.Instance.NewCommand();
             c.CommandText = sql;
-            if (idAndValues.Length > 0)
-                c.Parameters.Add("@id", idAndValues[0]);
+            if (id != null)
+                c.Parameters.Add("@id", id);
             object o = c.ExecuteScalar();
             c.Dispose();
             return o;
