@@ -12,10 +12,13 @@ if ! command -v mono >/dev/null || ! command -v Xvfb >/dev/null || [ ! -f /usr/l
   locale-gen
 fi
 if [ -z "${DISPLAY:-}" ]; then
-  n=98; while [ -e /tmp/.X$n-lock ]; do n=$((n + 1)); done
-  Xvfb :$n -screen 0 800x600x24 >/dev/null 2>&1 &
-  trap "kill $!" EXIT
-  export DISPLAY=:$n
-  for i in $(seq 100); do [ -S /tmp/.X11-unix/X$n ] && break; sleep 0.1; done
+  # Xvfb picks a free display and writes its number once it takes connections.
+  xvfb_display=$(mktemp)
+  Xvfb -displayfd 3 -screen 0 800x600x24 3>"$xvfb_display" >/dev/null 2>&1 &
+  xvfb_pid=$!
+  # Waits for it to end, so that a run started next does not lose its display to this one.
+  trap "kill $xvfb_pid; wait $xvfb_pid || true" EXIT
+  for i in $(seq 100); do [ -s "$xvfb_display" ] && break; sleep 0.1; done
+  export DISPLAY=:$(cat "$xvfb_display")
 fi
 MONO_IOMAP=all LANG=en_US.UTF-8 dotnet test tests/LanleTo.Tests
