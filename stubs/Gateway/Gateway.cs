@@ -103,7 +103,7 @@ namespace LanleTo.Stubs
                     string cookie = "ic=" + random.Next().ToString("x8");
                     form["code"] = code;
                     pending[cookie] = form;
-                    ctx.Response.Headers.Add("Cookie", cookie);
+                    ctx.Response.Headers.Add("Set-Cookie", cookie);
                     ctx.Response.ContentType = "image/png";
                     byte[] png = CodeImage(code);
                     ctx.Response.OutputStream.Write(png, 0, png.Length);

@@ -120,8 +120,8 @@ namespace LanleTo.Gui
 			}
 			logic.ImageCode = this.txtCod.Text;
 			pnlImage.Visible = false;
-			// The bar already holds 3 from the first run; three more steps give 6.
-			pbar.Maximum = 7;
+			// Three more steps go on from where the bar stands, however many codes came before.
+			pbar.Maximum = pbar.Value + 4;
 			// The same Logic is reused. A non-null ImageCode switches SendProcedure to the
 			// image-code request and lets it send the stored cookie.
 			task = new Thread(new ThreadStart(logic.SendProcedure));
@@ -260,6 +260,9 @@ namespace LanleTo.Gui
 					break;
 				case ServerResponse.ResponseType.LOGIN_ERROR:
 					errmsg = string.Format(errmsg, srvres, Utility.Tr("SendMessageForm_err2", "Maybe login failed"));
+					break;
+				default:
+					errmsg = srvres;
 					break;
 			}
 			MessageBox.Show(errmsg, this.header.Text, MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
@@ -470,7 +473,7 @@ namespace LanleTo.Gui
 				t.Replace("+", "%2B");
 				t.Replace("&", "%26");
 				t.Replace("$", "%24");
-				t.Replace("\\", "%2F");
+				t.Replace("\\", "%5C");
 				t.Replace("/", "%2F");
 				t.Replace("=", "%3D");
 				t.Replace("'", "%27");
@@ -545,7 +548,7 @@ namespace LanleTo.Gui
 					// left unescaped by FormatText are affected.
 					byte[] ByteArray = new ASCIIEncoding().GetBytes(data.ToString());
 					// Each run advances the bar three times. The first run ends at 3 of 4; the
-					// image-code run goes on from 3 to 6 of 7.
+					// first image-code run goes on from 3 to 6 of 7, and each later one three more.
 					FireProgressBarToNext();
 			
 					//Request Creation.
@@ -572,11 +575,14 @@ namespace LanleTo.Gui
 					if (Response.ContentType.StartsWith("image"))
 					{
 						Stream stream = Response.GetResponseStream();
-						Bitmap icon = new Bitmap(stream);
+						// A Bitmap needs its stream as long as it lives: the copy does not.
+						Bitmap image = new Bitmap(stream);
+						Bitmap icon = new Bitmap(image);
+						image.Dispose();
 						stream.Close();
-						// This is stored for the next run of this same Logic instance, which sends
-						// it back.
-						Cookies = Response.Headers["Cookie"];
+						// The session cookie the server sets is stored for the next run of this
+						// same Logic instance, which sends it back.
+						Cookies = Response.Headers["Set-Cookie"];
 						Response.Close();
 						FireImageCodeRequested(icon);
 					}
@@ -585,8 +591,8 @@ namespace LanleTo.Gui
 						//Out as XML
 						XmlReader reader = XmlReader.Create(Response.GetResponseStream());
 						XmlDocument document = new XmlDocument();
-						XmlNode res = null;
-						while ((res = document.ReadNode(reader)) != null && res.Name != "res")
+						XmlNode res = document.ReadNode(reader);
+						while (res != null && res.Name != "res")
 							res = document.ReadNode(reader);
 						//Parse response
 						LanleTo.Core.ServerResponse.ResponseType Num = ServerResponse.ResponseType.OTHER_ERROR;
@@ -615,7 +621,8 @@ namespace LanleTo.Gui
 						Response.Close();
 						if (Num == ServerResponse.ResponseType.OTHER_ERROR && Text.Length == 0)
 							FireErrorCaused(Utility.Tr("ServiceLogic_badsrvres", "The Service response is incorrect"));
-						FireSendProcedureEnded(new ServerResponse(Num, Text, Remains));
+						else
+							FireSendProcedureEnded(new ServerResponse(Num, Text, Remains));
 					}
 				}
 				catch(System.Xml.XmlException)
