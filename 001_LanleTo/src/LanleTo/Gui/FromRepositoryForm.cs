@@ -100,6 +100,8 @@ namespace LanleTo.Gui
             if (lstSrvs.Items.Count == 0)
                 lstSrvs.Items.Add(new ListViewItem(Utility.Tr("FromRepositoryForm_notfound", "No service found")));
             lstSrvs.Refresh();
+            // Choose follows the selection, which the rebuilt list no longer has.
+            lstSrvs_SelectedIndexChanged(null, null);
         }
 
         private void lstSrvs_SelectedIndexChanged(object sender, EventArgs e)
@@ -131,7 +133,9 @@ namespace LanleTo.Gui
             if (this.InvokeRequired)
             {
                 Logic.LoadProcedureEndedHandler handler = new Logic.LoadProcedureEndedHandler(Logic_LoadProcedureEnded);
-                this.Invoke(handler, cands, dict);
+                // A form closed before the catalog arrived has nothing left to show it on.
+                try { this.Invoke(handler, cands, dict); }
+                catch (InvalidOperationException) { }
             }
             else
             {
@@ -156,7 +160,8 @@ namespace LanleTo.Gui
             if (this.InvokeRequired)
             {
                 Logic.ErrorCausedHandler handler = new Logic.ErrorCausedHandler(Logic_ErrorCaused);
-                this.Invoke(handler, text);
+                try { this.Invoke(handler, text); }
+                catch (InvalidOperationException) { }
             }
             else
             {
@@ -464,7 +469,18 @@ namespace LanleTo.Gui
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     XmlReader reader = XmlReader.Create(response.GetResponseStream());
                     XmlDocument doc = new XmlDocument();
-                    doc.Load(reader);
+                    try
+                    {
+                        doc.Load(reader);
+                    }
+                    finally
+                    {
+                        reader.Close();
+                        response.Close();
+                    }
+                    // Any other root would end the loop below with no event, leaving the form disabled.
+                    if (doc.DocumentElement.Name != "services")
+                        throw new XmlException();
                     foreach (XmlNode serCatNode in doc.ChildNodes)
                     {
                         if (serCatNode.Name != "services") continue;
