@@ -216,6 +216,8 @@ namespace LanleTo.Gui
 				Service.Messages.Remove(logic.Message);
 
 				LoadMessages();
+				// The rebuilt list has no selection, so Open and Delete follow it again.
+				lstMessages_SelectedIndexChanged(null, null);
 			}
 		}
 

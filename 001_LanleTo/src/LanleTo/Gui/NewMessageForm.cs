@@ -500,9 +500,9 @@ namespace LanleTo.Gui
 			// BOTH
 			{
 				bool isPhone = false;
-				// The phone pattern is tried first and short-circuits. Input matching both
-				// patterns is stored as a formatted number.
-				bool isValid = (isPhone = phonereg.IsMatch(this.txtCustom.Text)) || emailreg.IsMatch(this.txtCustom.Text);
+				// The email pattern is tried first and short-circuits, so an address holding
+				// digits is kept as typed. Only input that is no address is formatted as a number.
+				bool isValid = emailreg.IsMatch(this.txtCustom.Text) || (isPhone = phonereg.IsMatch(this.txtCustom.Text));
 				if( !isValid )
 				{
 					Caption = "Insert a valid email address or phone number";

@@ -167,6 +167,7 @@ namespace LanleTo.Gui
 								header.Text, MessageBoxButtons.YesNo,
 								MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes) {
 				logic.Selected = selected;
+				modified = true;
 				mnuNew.Enabled = srvLst.Enabled = false;
 				new Thread (new ThreadStart (logic.DeleteService)).Start ();
 			}
