@@ -207,6 +207,8 @@ namespace LanleTo.Gui
             new Thread(LoadServices).Start();
         }
 
+        // A load started while another still runs waits for it, so the two never share _lvi.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void LoadServices()
         {
             try

@@ -196,6 +196,8 @@ namespace valrelio.gui
             _url = url;
 
             MessageBox.Show("Si procederà adesso allo scaricamento delle informazioni", "Nuovo Servizio", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);            
+            // One creation thread at a time: Save comes back once the thread has ended.
+            mnuSave.Enabled = false;
             new System.Threading.Thread(CreateService).Start();
         }
 
@@ -247,6 +249,7 @@ namespace valrelio.gui
             }
             b.Append("Memorizzare il servizio ?");
             toContinue = MessageBox.Show(b.ToString(), "Nuovo Servizio", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes;
+            mnuSave.Enabled = !toContinue;
         }
 
         private void UpdateStatus(object sender, EventArgs e)
@@ -261,6 +264,7 @@ namespace valrelio.gui
 
         private void ShowError(object sender, EventArgs e)
         {
+            mnuSave.Enabled = true;
             MessageBox.Show(_textToShow, "Nuovo Servizio", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
         }
 

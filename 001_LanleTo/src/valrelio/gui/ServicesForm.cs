@@ -40,8 +40,9 @@ namespace valrelio.gui
 		/// <summary>
 		/// Runs on a worker thread, so every control change goes through Invoke. Invoke blocks
 		/// until the UI thread finishes, so the shared _lvi field is added to the list before the
-		/// next iteration overwrites it.
+		/// next iteration overwrites it; a second load waits until the first one has ended.
 		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		private void _LoadServices() 
 		{
 			this.Invoke(new EventHandler(ClearList));
