@@ -50,14 +50,21 @@ namespace LanleTo.Core.Persistence
             textReader.Close();
 
             SqlCeCommand command = _conn.CreateCommand();
-            foreach(String line in sqllines)
+            // A failing statement still closes the command and the connection to the file.
+            try
             {
-                command.CommandText = line;
-                command.ExecuteNonQuery();
+                foreach(String line in sqllines)
+                {
+                    command.CommandText = line;
+                    command.ExecuteNonQuery();
+                }
             }
-            command.Dispose();
+            finally
+            {
+                command.Dispose();
 
-            _conn.Close();
+                _conn.Close();
+            }
         }
 
         public static void InstallDB()
@@ -75,14 +82,21 @@ namespace LanleTo.Core.Persistence
             textReader.Close();
 
             SqlCeCommand command = _conn.CreateCommand();
-            foreach(String line in sqllines)
+            // A failing statement still closes the command and the connection to the file.
+            try
             {
-                command.CommandText = line;
-                command.ExecuteNonQuery();
+                foreach(String line in sqllines)
+                {
+                    command.CommandText = line;
+                    command.ExecuteNonQuery();
+                }
             }
-            command.Dispose();
+            finally
+            {
+                command.Dispose();
 
-            _conn.Close();
+                _conn.Close();
+            }
         }
 
         public static bool ExistsDB()

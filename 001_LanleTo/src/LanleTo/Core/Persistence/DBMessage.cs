@@ -55,12 +55,15 @@ namespace LanleTo.Core.Persistence
                 {
                     SqlInt32 oldIDMessage = reader.GetSqlInt32(0);
                     // A previous message with saved = false was stored only to act as the last
-                    // message. It is deleted before being replaced, while saved ones stay.
+                    // message. It is deleted with its recipients before being replaced, while saved
+                    // ones stay.
                     if (!reader.GetBoolean(1) && !oldIDMessage.IsNull)
                     {
                         SqlCeCommand delcommand = DB.Instance.NewCommand();
-                        delcommand.CommandText = "DELETE FROM MessagesSent WHERE idMessage = @idm";
+                        delcommand.CommandText = "DELETE FROM RecipientsForMessagesSent WHERE idMessageSent = @idm";
                         delcommand.Parameters.Add("@idm", oldIDMessage);
+                        delcommand.ExecuteNonQuery();
+                        delcommand.CommandText = "DELETE FROM MessagesSent WHERE idMessage = @idm";
                         delcommand.ExecuteNonQuery();
                         delcommand.Dispose();
                     }
@@ -85,9 +88,9 @@ namespace LanleTo.Core.Persistence
                 command.ExecuteNonQuery();
                 command.Dispose();
             }
-            catch (Exception e)
+            catch (SqlCeException e)
             {
-                throw new DBException((SqlCeException)e);
+                throw new DBException(e);
             }
 
         }

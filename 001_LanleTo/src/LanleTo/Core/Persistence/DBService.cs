@@ -13,15 +13,14 @@ namespace LanleTo.Core.Persistence
     public class DBService
     {
         /// <summary>
-        /// Uses LIKE rather than =, so any % or _ in the name acts as a wildcard and can match
-        /// other services.
+        /// Compares with =, so a % or _ in the name matches only itself.
         /// </summary>
         public static bool ExistsService(string name)
         {
             try
             {
                 SqlCeCommand c = DB.Instance.NewCommand();
-                c.CommandText = "SELECT COUNT(*) FROM Service WHERE name LIKE @name";
+                c.CommandText = "SELECT COUNT(*) FROM Service WHERE name = @name";
                 c.Parameters.Add("@name", name);
                 Int32 count = Convert.ToInt32(c.ExecuteScalar());
                 c.Dispose();
@@ -292,8 +291,10 @@ namespace LanleTo.Core.Persistence
                 else
                 {
                     // The leading comma is added only when an earlier field was written. If no
-                    // field is needed, the result "SET  WHERE" is not valid SQL.
+                    // field is needed, the row is set to what it holds, since "SET  WHERE" is not
+                    // valid SQL.
                     sb.Append("UPDATE ServiceConfig SET ");
+                    if (!(s.NeedsUsername || s.NeedsNickname || s.NeedsPassword)) sb.Append("idService = @id");
                     if (s.NeedsUsername) sb.Append("username = @username");
                     if (s.NeedsNickname) sb.Append((s.NeedsUsername ? "," : "") + "nickname = @nickname");
                     if (s.NeedsPassword) sb.Append(((s.NeedsUsername || s.NeedsNickname) ? "," : "") + "password = @password");
