@@ -102,7 +102,7 @@ namespace LanleTo.Gui
 			// lblVALRELIOVer
 			// 
 			this.lblVALRELIOVer.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Bold);
-			this.lblVALRELIOVer.Location = new System.Drawing.Point(120, 21);
+			this.lblVALRELIOVer.Location = new System.Drawing.Point(120, 4);
 			this.lblVALRELIOVer.Name = "lblVALRELIOVer";
 			this.lblVALRELIOVer.Size = new System.Drawing.Size(117, 17);
 			this.lblVALRELIOVer.Text = "1.0.0.0";
@@ -118,7 +118,7 @@ namespace LanleTo.Gui
 			// lblProtVer
 			// 
 			this.lblProtVer.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Bold);
-			this.lblProtVer.Location = new System.Drawing.Point(120, 4);
+			this.lblProtVer.Location = new System.Drawing.Point(120, 21);
 			this.lblProtVer.Name = "lblProtVer";
 			this.lblProtVer.Size = new System.Drawing.Size(117, 17);
 			this.lblProtVer.Text = "1.0.0.0";

@@ -91,6 +91,9 @@ namespace LanleTo.Gui
 		{
 			if( disposing )
 			{
+				// The timer goes first, so no tick draws on the released surface.
+				timer.Dispose();
+				graphics.Dispose();
 				if(components != null)
 				{
 					components.Dispose();

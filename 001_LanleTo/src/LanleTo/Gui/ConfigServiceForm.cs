@@ -390,9 +390,9 @@ namespace LanleTo.Gui
 				return;
 			}
 
-			// Trimming here means leading or trailing spaces in the password are never saved.
+			// The password is saved as typed: its leading or trailing spaces belong to it.
 			logic.Username = this.txtUsername.Text.Trim();
-			logic.Password = this.txtPassword.Text.Trim();
+			logic.Password = this.txtPassword.Text;
 			logic.Nickname = this.txtNickname.Text.Trim();
 			logic.Service = s;
 			// Disabling the tabs and the menu stops a second save from starting while the worker

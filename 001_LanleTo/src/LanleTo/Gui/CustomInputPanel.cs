@@ -119,6 +119,12 @@ namespace LanleTo.Gui
             {
                 components.Dispose();
             }
+            // The input panel made in AddInputPanel is released with this component.
+            if (disposing && (inputPanel != null))
+            {
+                inputPanel.EnabledChanged -= new EventHandler(inputPanel_EnabledChanged);
+                inputPanel.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -72,9 +72,12 @@ namespace LanleTo.Core.Localization.Reducer
             sb.Replace("Ten", "10");
             sb.Replace("ten", "10");
 
-            sb.Replace("  ", " ");
-            sb.Replace("...", "..");
+            // Runs of spaces shrink until one is left, and four dots go before three, which
+            // would otherwise leave three.
+            while (sb.ToString().IndexOf("  ") >= 0)
+                sb.Replace("  ", " ");
             sb.Replace("....", "..");
+            sb.Replace("...", "..");
 
             // Spaces after punctuation are dropped: "Hi, you" becomes "Hi,you".
             sb.Replace(", ", ",");

@@ -129,11 +129,12 @@ namespace LanleTo.Core.Localization.Reducer
 
 			sb.Replace("Sei","6");
 
-			sb.Replace("  "," ");
-
-			sb.Replace("...","..");
+			while(sb.ToString().IndexOf("  ")>=0)
+				sb.Replace("  "," ");
 
 			sb.Replace("....","..");
+
+			sb.Replace("...","..");
 
 			sb.Replace(", ",",");
 
@@ -353,6 +354,7 @@ namespace LanleTo.Core.Localization.Reducer
 			sb.Replace("erre","r");
 			sb.Replace("Erre","R");
 			sb.Replace("esse","s");
+			sb.Replace("Esse","S");
 			sb.Replace("zeta","z");
 			sb.Replace("Zeta","Z");
 
