@@ -24,8 +24,8 @@ namespace valrelio.core
             //verifico che non esista gia'
             if (DBService.ExistsService(name))
             {
-                // Names are compared with LIKE in ExistsService, so "%" or "_" in a name act as
-                // wildcards.
+                // Names are compared with = in ExistsService, so "%" or "_" in a name match only
+                // themselves.
                 throw new Exception("Esiste gia' un servizio con questo nome");
             }
 
@@ -220,16 +220,15 @@ namespace valrelio.core
             b.Replace("+", "%2B");
             b.Replace("&", "%26");
             b.Replace("$", "%24");
-            // Both the backslash and the slash map to "%2F", so the server receives a slash for
-            // either character.
-            b.Replace("\\", "%2F");
+            // The backslash and the slash keep their own escapes, "%5C" and "%2F".
+            b.Replace("\\", "%5C");
             b.Replace("/", "%2F");
             b.Replace("=", "%3D");
             b.Replace("'", "%27");
             b.Replace(";", "%3B");
             // The accented letters become single-byte escapes rather than UTF-8 sequences. For
             // example "à" is sent as "%E0", one byte, and not as two.
-            b.Replace("È", "%C9");
+            b.Replace("È", "%C8");
             b.Replace("É", "%C9");
             b.Replace("à", "%E0");
             b.Replace("á", "%E1");
@@ -238,7 +237,7 @@ namespace valrelio.core
             b.Replace("ì", "%EC");
             b.Replace("í", "%ED");
             b.Replace("ò", "%F2");
-            b.Replace("ó", "%F2");
+            b.Replace("ó", "%F3");
             b.Replace("ù", "%F9");
             b.Replace("#", "%23");
             b.Replace("£", "%A3");
@@ -357,9 +356,13 @@ namespace valrelio.core
                 if (response.ContentType.StartsWith("image"))
                 {
                     Stream strean = response.GetResponseStream();
-                    Bitmap image = new Bitmap(strean);
+                    // A Bitmap needs its stream as long as it lives: the copy does not.
+                    Bitmap read = new Bitmap(strean);
+                    Bitmap image = new Bitmap(read);
+                    read.Dispose();
                     strean.Close();
-                    cookies = ((System.Collections.Specialized.NameValueCollection)response.Headers)["Cookie"];
+                    // The session cookie the gateway sets.
+                    cookies = ((System.Collections.Specialized.NameValueCollection)response.Headers)["Set-Cookie"];
                     response.Close();
                     return new ServerResponse(image, cookies);
                 }

@@ -45,16 +45,18 @@ namespace valrelio.core.persist {
 
                 /* Execute all the SQL commands */
                 SqlCeCommand cmd = conn.CreateCommand();
-                foreach (string s in sql)
-                {
-                    cmd.CommandText = s;
-                    cmd.ExecuteNonQuery();
+                // Closed here, also when a command fails, so the shared Open below runs on both
+                // the new and the existing file path.
+                try {
+                    foreach (string s in sql)
+                    {
+                        cmd.CommandText = s;
+                        cmd.ExecuteNonQuery();
+                    }
+                } finally {
+                    cmd.Dispose();
+                    conn.Close();
                 }
-                cmd.Dispose();
-
-                // Closed here so the shared Open below runs on both the new and the existing file
-                // path.
-                conn.Close();
             }
 
             conn.Open();

@@ -22,7 +22,7 @@ namespace valrelio.core.persist
                 SqlCeCommand cmd = DB.Instance.NewCommand();
                 cmd.CommandText = "SELECT COUNT(*) " +
                                   "FROM Service " +
-                                  "WHERE name LIKE @name";
+                                  "WHERE name = @name";
                 cmd.Parameters.Add("@name", name);
 
                 int num = Convert.ToInt32(cmd.ExecuteScalar());
@@ -458,6 +458,9 @@ namespace valrelio.core.persist
 
                     ls.AddLast(s);
                 }
+                // The reader is closed, so it does not stay open on the shared connection.
+                r.Close();
+                cmd.Dispose();
                 Service[] ris = new Service[ls.Count];
                 ls.CopyTo(ris, 0);
                 return ris;
