@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using LanleTo.Core;
 using LanleTo.Core.Data;
@@ -75,6 +78,27 @@ namespace LanleTo.Tests
             foreach (string table in new[] { "ServiceStat", "ServiceConfig", "MessagesSent", "LastMessageSent" })
                 Assert.Equal(0, TestEnv.Scalar("SELECT COUNT(*) FROM " + table + " WHERE idService = @id", listed[1].Id.Value));
             Assert.Equal(0, TestEnv.Scalar("SELECT COUNT(*) FROM RecipientsForMessagesSent"));
+
+            // Through the services screen: a confirmed delete tells the caller that services changed.
+            ServicesForm form = new ServicesForm();
+            ListView list = (ListView)TestEnv.Get(form, "srvLst");
+            bool deleting = false;
+            DialogResult r = new Ui().Show(form, DialogResult.Yes, delegate
+            {
+                if (!list.Enabled)
+                    return false;
+                if (!deleting)
+                {
+                    list.Items[0].Selected = true;
+                    deleting = true;
+                    TestEnv.Call(form, "mnuDel_Click", null, EventArgs.Empty);
+                    return false;
+                }
+                form.Close();
+                return true;
+            });
+            Assert.Equal(DialogResult.OK, r);
+            Assert.Empty(DBService.GetServices());
         }
 
         [Fact]
@@ -105,12 +129,34 @@ namespace LanleTo.Tests
             ListView tags = (ListView)TestEnv.Get(form, "lstTags");
 
             Assert.Equal(4, services.Items.Count);
+            Assert.False(((MenuItem)TestEnv.Get(form, "mnuChoose")).Enabled);
             Assert.Contains("Image code", tags.Items.Cast<ListViewItem>().Select(i => i.Text));
             TestEnv.Call(form, "Search", "stand-in", new List<string> { "Free" });
             Assert.Equal(new[] { "Stand-in SMS", "Stand-in Mail" }, services.Items.Cast<ListViewItem>().Select(i => i.Text));
             Assert.Equal(TestEnv.Url("mail"), ((ServiceCandidate)services.Items[1].Tag).URL);
             TestEnv.Call(form, "Search", "sms", new List<string> { "Image code" });
             Assert.Null(services.Items.Cast<ListViewItem>().Single().Tag);
+
+            // The screen is closed before the catalog arrives: its loader still reaches the
+            // handler subscribed after the screen's own, which a throwing screen would skip.
+            ManualResetEvent arrives = new ManualResetEvent(false);
+            TestEnv.Answer(arrives, "<services/>");
+            FromRepositoryForm closed = new FromRepositoryForm();
+            object logic = TestEnv.Get(closed, "logic");
+            EventInfo ended = logic.GetType().GetEvent("LoadProcedureEndedEvent");
+            ended.AddEventHandler(logic, Delegate.CreateDelegate(ended.EventHandlerType, typeof(JobTests).GetMethod("CatalogEnded", BindingFlags.NonPublic | BindingFlags.Static)));
+            new Ui().Show(closed, DialogResult.OK, delegate { closed.Close(); return true; });
+            arrives.Set();
+            for (int i = 0; i < 50 && !catalogEnded; i++)
+                Thread.Sleep(100);
+            Assert.True(catalogEnded);
+        }
+
+        static bool catalogEnded;
+
+        static void CatalogEnded(List<ServiceCandidate> services, Dictionary<string, List<ServiceCandidate>> tags)
+        {
+            catalogEnded = true;
         }
 
         [Fact]
@@ -166,6 +212,12 @@ namespace LanleTo.Tests
             Service after = TestEnv.Usable("Sms");
             Assert.Equal(File.ReadAllLines(TestEnv.Outbox).Count(l => l.Contains("\tsms\talice\t") && l.StartsWith(DateTime.Now.ToString("yyyy-MM-dd"))), after.Stat.Sent);
             Assert.Equal("Ciao à tutti", after.Messages.Single().Text);
+
+            // A reply whose result follows an XML declaration.
+            TestEnv.Answer(new ManualResetEvent(true), "<?xml version=\"1.0\"?><res><num>0</num><txt>ok</txt><srm>4</srm></res>");
+            after.Url = TestEnv.Elsewhere;
+            Assert.Equal(DialogResult.OK, ui.Show(new SendMessageForm(after, m)));
+            Assert.Equal(6, TestEnv.Usable("Sms").Stat.Sent);
         }
 
         [Fact]
@@ -191,6 +243,25 @@ namespace LanleTo.Tests
             Assert.Equal(DialogResult.OK, r);
             Assert.EndsWith("\tcode\tbob\t3330001111\tcode", File.ReadAllLines(TestEnv.Outbox).Last());
             Assert.Empty(TestEnv.PendingCodes);
+
+            // A gateway that asks for a code three times before it takes the message.
+            Bitmap code = new Bitmap(40, 10);
+            TestEnv.Answer(new ManualResetEvent(true), code, code, code, "<res><num>0</num><txt>ok</txt></res>");
+            Service elsewhere = TestEnv.Usable("Code");
+            elsewhere.Url = TestEnv.Elsewhere;
+            form = new SendMessageForm(elsewhere, m);
+            image = (Panel)TestEnv.Get(form, "pnlImage");
+            int codes = 0;
+            r = ui.Show(form, DialogResult.OK, delegate
+            {
+                if (!image.Visible)
+                    return false;
+                ((TextBox)TestEnv.Get(form, "txtCod")).Text = "1234";
+                TestEnv.Call(form, "btnContinue_Click", null, EventArgs.Empty);
+                return ++codes == 3;
+            });
+            Assert.Equal(DialogResult.OK, r);
+            Assert.Equal("Message sent!", ui.Boxes.Last());
         }
 
         [Fact]
@@ -210,6 +281,33 @@ namespace LanleTo.Tests
             DBMessage.DeleteMessage(listed.ID.Value);
             Assert.Empty(DBMessage.GetMessages(id));
             Assert.Equal(0, TestEnv.Scalar("SELECT COUNT(*) FROM RecipientsForMessagesSent"));
+
+            // Through the saved messages screen: once one is deleted, Open and Delete wait for a
+            // new selection.
+            foreach (string text in new[] { "one", "two" })
+            {
+                Message saved = new Message { Text = text };
+                ServiceLogic.SaveMessage(id, ref saved);
+            }
+            MessagesSavedForm form = new MessagesSavedForm(TestEnv.Usable("Sms"));
+            ListView list = (ListView)TestEnv.Get(form, "lstMessages");
+            bool deleting = false, menus = true;
+            new Ui().Show(form, DialogResult.OK, delegate
+            {
+                if (!deleting)
+                {
+                    list.Items[0].Selected = true;
+                    deleting = true;
+                    TestEnv.Call(form, "mnuDel_Click", null, EventArgs.Empty);
+                }
+                if (list.Items.Count != 1)
+                    return false;
+                menus = ((MenuItem)TestEnv.Get(form, "mnuOpen")).Enabled || ((MenuItem)TestEnv.Get(form, "mnuDel")).Enabled;
+                form.Close();
+                return true;
+            });
+            Assert.False(menus);
+            Assert.Single(DBMessage.GetMessages(id));
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using System.Windows.Forms;
 using LanleTo.Core;
@@ -101,6 +103,38 @@ namespace LanleTo.Tests
 
             Assert.Equal(new[] { "Insert a valid phone number" }, ui.Boxes);
             Assert.Equal("+39333111222", recipients.Items.Cast<ListViewItem>().Single().Text);
+
+            // A service of both kinds keeps an address holding digits as typed.
+            NewMessageForm both = new NewMessageForm(TestEnv.AddService("Code", "code", "bob", "letmein"));
+            ((TextBox)TestEnv.Get(both, "txtCustom")).Text = "anna123456@example.org";
+            TestEnv.Call(both, "btnAddCustom_Click", null, EventArgs.Empty);
+            Assert.Equal("anna123456@example.org", ((ListView)TestEnv.Get(both, "recLst")).Items[0].Text);
+        }
+
+        /// <summary>The older core, on the same database and gateway.</summary>
+        class SendForm : valrelio.core.ISendForm
+        {
+            public void UpdateStatus(string message) { }
+            public void NextProgress() { }
+            public void MaxProgress(int max) { }
+        }
+
+        [Fact]
+        public void OlderCore_SendsThroughAnImageCodeInItsSessionWithTheLettersAsTyped()
+        {
+            TestEnv.FreshDb();
+            typeof(valrelio.core.ServiceLogic).Assembly.GetType("valrelio.core.persist.DB").GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            valrelio.core.persist.Service s = valrelio.core.ServiceLogic.CreateService("Code", TestEnv.Url("code"));
+            s.Config = new valrelio.core.persist.Service.ServiceConfig { Username = "bob", Password = "letmein" };
+            List<string> to = new List<string> { "3330001111" };
+            const string text = "È ó \\ /";
+
+            valrelio.core.ServerResponse image = valrelio.core.ServiceLogic.Send(new SendForm(), s, to, text);
+            string code = (string)((Dictionary<string, string>)TestEnv.PendingCodes.Values.Cast<object>().Single())["code"];
+            valrelio.core.ServerResponse done = valrelio.core.ServiceLogic.Send(new SendForm(), s, code, image.Cookies, to, text);
+
+            Assert.Equal(valrelio.core.ServerResponse.ResponseType.DONE, done.Type);
+            Assert.EndsWith("\tcode\tbob\t3330001111\t" + text, File.ReadAllLines(TestEnv.Outbox).Last());
         }
 
         [Fact]

@@ -2,11 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -42,10 +45,7 @@ namespace LanleTo.Tests
             typeof(Program).GetField("_path", Any).SetValue(null, Dir);
             ResourceManager.Instance.CallingAssembly = typeof(Program).Assembly;
 
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            Port = FreePort();
             // The shipped settings, plus a service whose charset pairs do not match.
             XmlDocument settings = new XmlDocument();
             settings.Load(Path.Combine(output, "gateway.xml"));
@@ -65,6 +65,50 @@ namespace LanleTo.Tests
                 catch (WebException) { Thread.Sleep(100); }
             }
         }
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Answers the program's next requests, as its proxy on a free port of this machine, with
+        /// the replies in turn (a string as XML, a Bitmap as a PNG), each once gate is set; then
+        /// the gateway stand-in is the proxy again.
+        /// </summary>
+        public static void Answer(WaitHandle gate, params object[] replies)
+        {
+            int port = FreePort();
+            HttpListener l = new HttpListener();
+            l.Prefixes.Add("http://+:" + port + "/");
+            l.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            new Thread(delegate ()
+            {
+                foreach (object reply in replies)
+                {
+                    HttpListenerContext ctx = l.GetContext();
+                    new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    gate.WaitOne();
+                    MemoryStream body = new MemoryStream();
+                    if (reply is Bitmap)
+                        ((Bitmap)reply).Save(body, ImageFormat.Png);
+                    else
+                        body.Write(Encoding.UTF8.GetBytes((string)reply), 0, Encoding.UTF8.GetByteCount((string)reply));
+                    ctx.Response.ContentType = reply is Bitmap ? "image/png" : "text/xml";
+                    ctx.Response.Close(body.ToArray(), false);
+                }
+                l.Close();
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port);
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>A gateway that is not on the loopback address, which requests reach through the proxy alone.</summary>
+        public const string Elsewhere = "http://gateway.invalid/";
 
         public static string Url(string path)
         {
