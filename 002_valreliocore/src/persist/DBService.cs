@@ -362,7 +362,8 @@ namespace valrelio.core.persist
                     sql.Append("UPDATE ServiceConfig SET ");
                     if (s.NeedsUsername) { sql.Append("username = @username"); }
                     // The commas are placed by hand according to which earlier flags are set. If
-                    // all three flags are false, the SET list is empty.
+                    // all three flags are false, the row is set to what it holds.
+                    if (!(s.NeedsUsername || s.NeedsNickname || s.NeedsPassword)) { sql.Append("idService = @id"); }
                     if (s.NeedsNickname) { sql.Append((s.NeedsUsername ? "," : "")
                         + "nickname = @nickname"); }
                     if (s.NeedsPassword) { sql.Append((s.NeedsUsername || s.NeedsNickname ? "," : "")
