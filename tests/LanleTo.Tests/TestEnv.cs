@@ -94,13 +94,11 @@ namespace LanleTo.Tests
                     HttpListenerContext ctx = l.GetContext();
                     new StreamReader(ctx.Request.InputStream).ReadToEnd();
                     gate.WaitOne();
-                    MemoryStream body = new MemoryStream();
+                    MemoryStream png = new MemoryStream();
                     if (reply is Bitmap)
-                        ((Bitmap)reply).Save(body, ImageFormat.Png);
-                    else
-                        body.Write(Encoding.UTF8.GetBytes((string)reply), 0, Encoding.UTF8.GetByteCount((string)reply));
+                        ((Bitmap)reply).Save(png, ImageFormat.Png);
                     ctx.Response.ContentType = reply is Bitmap ? "image/png" : "text/xml";
-                    ctx.Response.Close(body.ToArray(), false);
+                    ctx.Response.Close(reply is Bitmap ? png.ToArray() : Encoding.UTF8.GetBytes((string)reply), false);
                 }
                 l.Close();
                 WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port);
