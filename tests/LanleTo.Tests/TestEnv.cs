@@ -98,6 +98,9 @@ namespace LanleTo.Tests
                     if (reply is Bitmap)
                         ((Bitmap)reply).Save(png, ImageFormat.Png);
                     ctx.Response.ContentType = reply is Bitmap ? "image/png" : "text/xml";
+                    // Closing the listener writes an empty answer on a connection kept alive,
+                    // which Mono's client reads on past the reply's length.
+                    ctx.Response.KeepAlive = false;
                     ctx.Response.Close(reply is Bitmap ? png.ToArray() : Encoding.UTF8.GetBytes((string)reply), false);
                 }
                 l.Close();
