@@ -63,7 +63,7 @@ namespace valrelio.core
                 LinkedList<char> charsToCount = new LinkedList<char>();
                 LinkedList<int> newCharsToCount = new LinkedList<int>();
                 //richiedo il file di configurazione al server
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(s.Url + "?config=config&spv=2.0");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(s.Url + "?" + Constants.PARAM_CONFIG + "&" + Constants.PARAM_SPV);
                 request.KeepAlive = false;
                 request.Method = "GET";
 
@@ -285,7 +285,7 @@ namespace valrelio.core
             {
                 form.UpdateStatus("Composizione richiesta");
                 StringBuilder sb = new StringBuilder();
-                sb.Append("spv=2.0");
+                sb.Append(Constants.PARAM_SPV);
 
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
 

@@ -118,7 +118,7 @@ namespace LanleTo.Core
                 HttpWebResponse res;
 
                 /* read service's config xml */
-                req = (HttpWebRequest)WebRequest.Create(s.Url + "?action=config&spv=2.0");
+                req = (HttpWebRequest)WebRequest.Create(s.Url + "?" + Constants.PARAM_CONFIG + "&" + Constants.PARAM_SPV);
                 req.KeepAlive = false;
                 req.Method = "GET";
 

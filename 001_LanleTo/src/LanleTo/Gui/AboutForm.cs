@@ -261,8 +261,8 @@ namespace LanleTo.Gui
 			// The value comes from the loaded LanleTo assembly, so the label always shows the
 			// running build's version.
 			lblVALRELIOVer.Text = Assembly.Load("LanleTo").GetName().Version.ToString();
-			// The protocol version is a fixed value and is not read from any assembly.
-			lblProtVer.Text = "2.0";
+			// The protocol version is the one the program sends, not read from any assembly.
+			lblProtVer.Text = Constants.VerNo;
 		}
 	}
 }

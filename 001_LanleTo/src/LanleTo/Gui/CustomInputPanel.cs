@@ -80,10 +80,10 @@ namespace LanleTo.Gui
             {
                 Screen.Size = inputPanel.VisibleDesktop.Size;
 
-                // The extra 26 pixels are removed only while the keyboard is hidden. While it is
+                // The SIP bar's height is removed only while the keyboard is hidden. While it is
                 // shown, the visible desktop size is used unchanged.
                 if (!inputPanel.Enabled)
-                    Screen.Height -= 26;
+                    Screen.Height -= Constants.SIPBarHeight;
 
             }
             catch (ObjectDisposedException)

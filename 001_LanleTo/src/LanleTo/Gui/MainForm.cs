@@ -280,7 +280,7 @@ namespace LanleTo.Gui
 
             if (!this.inputPanel.Enabled)
             {
-                this.screen.Height -= 26;
+                this.screen.Height -= Constants.SIPBarHeight;
             }
         }
 

@@ -508,7 +508,7 @@ namespace LanleTo.Gui
 					// On the first run this carries the credentials, text and recipients. On the
 					// run after an image code it carries only "ic", and the gateway session is
 					// taken from the cookie sent below.
-					StringBuilder data = new StringBuilder("spv=2.0");
+					StringBuilder data = new StringBuilder(Constants.PARAM_SPV);
 					if (ImageCode == null)
 					{
 						//Create the POST data
