@@ -84,7 +84,7 @@ namespace valrelio.core
                 {
                     switch (child.Name)
                     {
-                        case "t": s.Welcome = (SqlString)child.InnerText;
+                        case "t": s.Welcome = child.InnerText;
                             break;
                         case "nu":
                             int nu = Convert.ToInt32(child.InnerText);
@@ -335,8 +335,7 @@ namespace valrelio.core
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(s.Url);
                 if (cookies != null)
-                    ((System.Collections.Specialized.NameValueCollection)request.Headers)["Cookie"] 
-                        = cookies;
+                    request.Headers["Cookie"] = cookies;
                 
                 form.NextProgress();
                 form.UpdateStatus("Invio richiesta");
@@ -355,14 +354,14 @@ namespace valrelio.core
                 // Send.
                 if (response.ContentType.StartsWith("image"))
                 {
-                    Stream strean = response.GetResponseStream();
+                    Stream imageStream = response.GetResponseStream();
                     // A Bitmap needs its stream as long as it lives: the copy does not.
-                    Bitmap read = new Bitmap(strean);
+                    Bitmap read = new Bitmap(imageStream);
                     Bitmap image = new Bitmap(read);
                     read.Dispose();
-                    strean.Close();
+                    imageStream.Close();
                     // The session cookie the gateway sets.
-                    cookies = ((System.Collections.Specialized.NameValueCollection)response.Headers)["Set-Cookie"];
+                    cookies = response.Headers["Set-Cookie"];
                     response.Close();
                     return new ServerResponse(image, cookies);
                 }

@@ -164,8 +164,7 @@ namespace valrelio.core.persist
                                         "Service s " +
                                             "INNER JOIN " +
                                         "ServiceStat ss ON s.id = ss.idService";
-                SqlCeDataReader r;
-                r = cmd.ExecuteReader();
+                SqlCeDataReader r = cmd.ExecuteReader();
 
                 Dictionary<int, Service> ris = new Dictionary<int, Service>();
                 while (r.Read())

@@ -85,13 +85,13 @@ namespace LanleTo.Core.Persistence
                 // The column is written as an empty string rather than NULL when there is no
                 // welcome text.
                 c.Parameters.Add("@wcm",
-                    (SqlBoolean)(s.Welcome != null) ? s.Welcome : "");
+                    (s.Welcome != null) ? s.Welcome : "");
                 c.ExecuteNonQuery();
                 c.Parameters.Clear();
                 // @@IDENTITY must be read right after the Service insert and before the
                 // ServiceStat insert, so that the new id is the one picked up.
                 c.CommandText = "SELECT @@IDENTITY FROM Service";
-                s.Id = (Int32)Convert.ToInt32(c.ExecuteScalar());
+                s.Id = Convert.ToInt32(c.ExecuteScalar());
                 // Every service gets one stat row with zero sent, because both GetServiceManifests
                 // and GetUsableServices use INNER JOIN on ServiceStat; a service without this row
                 // would not be listed.
@@ -154,7 +154,7 @@ namespace LanleTo.Core.Persistence
             try
             {
                 Service s = new Service();
-                s.Id = (int)dr.GetInt32(0);
+                s.Id = dr.GetInt32(0);
                 s.Name = dr.GetString(1);
                 s.Url = dr.GetString(2);
                 s.Needs = (Service.ServiceNeeds)dr.GetInt32(3);

@@ -303,8 +303,7 @@ namespace LanleTo.Core.Localization.Reducer
 		private string level3(string text)
 		{
 			StringBuilder sb=new StringBuilder(text);
-			string stmp=sb.ToString();
-			string[] words=stmp.Split(' ');
+			string[] words=sb.ToString().Split(' ');
 			sb.Remove(0,sb.Length);
 			foreach(string word in words)
 			{
