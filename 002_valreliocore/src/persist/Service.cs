@@ -27,7 +27,7 @@ namespace valrelio.core.persist {
         }
         #endregion ENUMERATIONS
 
-        #region VARORIABLES
+        #region VARIABLES
         /// <summary>
         /// Bit set of the login fields the service asks for, read and written through
         /// NeedsUsername, NeedsPassword and NeedsNickname; 0 means none is needed.
@@ -47,7 +47,7 @@ namespace valrelio.core.persist {
         public MaxMessagesMode MMMode;
         public ServiceConfig Config;
         public ServiceStat Stat;
-        #endregion VARORIABLES
+        #endregion VARIABLES
 
         #region PROPERTIES
         public bool NeedsUsername {

@@ -96,16 +96,16 @@ namespace LanleTo.Gui
 		private void LoadMessages()
 		{
 			List<Message> Msgs = Service.Messages;
-			ListViewItem listView;
+			ListViewItem item;
 			StringBuilder Rcpts;
 
 			lstMessages.Items.Clear();
 
 			foreach(Message Msg in Msgs)
 			{
-				listView = new ListViewItem(Msg.Now.ToString()); 
+				item = new ListViewItem(Msg.Now.ToString()); 
 
-				listView.SubItems.Add(Msg.Text);
+				item.SubItems.Add(Msg.Text);
 
 				Rcpts = null;
 				foreach(MessageRecipient Rcpt in Msg.Recipients)
@@ -116,11 +116,11 @@ namespace LanleTo.Gui
 						Rcpts.Append(", " + Rcpt.Label + " <" + Rcpt.Value + ">");
 				}
 
-				listView.SubItems.Add(Rcpts == null ? string.Empty : Rcpts.ToString());
+				item.SubItems.Add(Rcpts == null ? string.Empty : Rcpts.ToString());
 		
-				listView.Tag = Msg; // store message itself into ListViewItem.Tag property
+				item.Tag = Msg; // store message itself into ListViewItem.Tag property
 
-				lstMessages.Items.Add(listView);
+				lstMessages.Items.Add(item);
 			}
 
 			lstMessages.Refresh();

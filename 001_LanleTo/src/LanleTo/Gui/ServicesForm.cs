@@ -35,7 +35,7 @@ namespace LanleTo.Gui
 		{
 			public delegate void StatusTextChangedHandler (string text);
 			public delegate void ErrorCausedHandler (string text);
-			public delegate void LoadedDataHandler (System.Collections.Generic.List<Service> lvis);
+			public delegate void LoadedDataHandler (System.Collections.Generic.List<Service> services);
 
 			public event StatusTextChangedHandler StatusTextChangedEvent;
 			public event ErrorCausedHandler ErrorCausedEvent;

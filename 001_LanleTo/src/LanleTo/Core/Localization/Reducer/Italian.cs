@@ -10,7 +10,7 @@ namespace LanleTo.Core.Localization.Reducer
 	{
 		
 		/// <summary>
-		/// Levels are cumulative and run in order, each working on the previous output: High
+		/// Levels are cumulative and run in order, each working on the previous output: L4
 		/// applies all four steps.
 		/// </summary>
 		public string Reduce(ReduceLevel level,string text)
