@@ -369,7 +369,7 @@ namespace LanleTo.Gui
 
             private void FireServiceSaved(Service s)
             {
-                if (ServiceCreatedEvent != null)
+                if (ServiceSavedEvent != null)
                     ServiceSavedEvent(s);
             }
 
